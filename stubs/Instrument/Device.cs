@@ -62,9 +62,11 @@ namespace Instrument
                     Settings.Clear();
                 else if (command == "SYSTem:ERRor?")
                     return "0,\"No error\"";
-                else if (command.EndsWith("?") && !command.StartsWith("*"))
+                else if (command.StartsWith("*") || command.Length == 0)
+                    return null;
+                else if (command.EndsWith("?"))
                     return Settings.GetValueOrDefault(command.TrimEnd('?'), "");
-                else if (command.Length > 0 && !command.StartsWith("*"))
+                else
                 {
                     string[] parts = command.Split(' ', 2);
                     Settings[parts[0]] = parts.Length > 1 ? parts[1] : "";
