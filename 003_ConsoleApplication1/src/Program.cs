@@ -57,7 +57,7 @@ namespace ConsoleApplication1
             status = Visa.Printf(vi, "SOURce:POWer:LEVel -10DBM\n");
             status = Visa.Printf(vi, "OUTPut:STATe ON\n");
             #endregion
-            #region "查众错氖种 Query Error Number"
+            #region "查询错误号 Query Error Number"
             status = Visa.Printf(vi, "SYSTem:ERRor?\n");
             // SYSTem:ERRor? returns just one queue entry, so only the first pending error is
             // printed.
